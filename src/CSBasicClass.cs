@@ -134,10 +134,9 @@ namespace OAToolsLib
         {
             try
             {
-                // A new MapFrameClass is made here, not one looked up on the page layout, so the
-                // background is set only on this new frame.
-                IMapFrame pMapFrame = new MapFrameClass();
-                pMapFrame.Map = pMap;
+                // The map's own frame on the page layout gets the background.
+                IGraphicsContainer graphics = mxdoc.PageLayout as IGraphicsContainer;
+                IMapFrame pMapFrame = graphics.FindFrame(pMap) as IMapFrame;
 
                 ISymbolBackground symbolBackGround = pMapFrame.Background as ISymbolBackground;
                 symbolBackGround = new SymbolBackgroundClass();

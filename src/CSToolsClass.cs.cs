@@ -606,6 +606,9 @@ namespace OAToolsLib
             // CSFunctions keeps its point lists in shared static state. They are cleared here so
             // nothing is left from a previous run.
             CSFunctions.ClearLists();
+            // The map points are written segment by segment, into a file started empty here.
+            if (CSFunctions.txtYes)
+                CSFunctions.WriteTxt3(CSFunctions.mapPoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_mapPoints", null, true, false);
 
             for (int i = 0; i < SegCount; i++)
             {
@@ -630,6 +633,8 @@ namespace OAToolsLib
                 // segment's from point. mapPoints is then emptied so the next segment starts
                 // fresh.
                 CSFunctions.CreateProfilePoints(fX, fY, CSFunctions.mapPoints);
+                if (CSFunctions.txtYes)
+                    CSFunctions.WriteTxt3(CSFunctions.mapPoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_mapPoints", null, false, true);
                 CSFunctions.mapPoints.Clear();
             
             
@@ -650,8 +655,6 @@ namespace OAToolsLib
 
             if (CSFunctions.txtYes)
             {
-                CSFunctions.WriteTxt3(CSFunctions.mapPoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_mapPoints", null, false, true);
-                CSFunctions.WriteTxt3(CSFunctions.mapPoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_mapPoints", null, true, false);
                 CSFunctions.WriteTxt3(CSFunctions.profilePoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_profilePoints", null, true, false);
                 CSFunctions.WriteTxt3(CSFunctions.bezierPoints, CSBasicClass.GetPathForALayer(flayerCS), outLineLayerName + "_bezierPoints", null, true, false);
             }

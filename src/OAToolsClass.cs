@@ -181,9 +181,8 @@ namespace OAToolsLib
                 if (newFLayer != null)
                 {
                     IGeoFeatureLayer gfl = newFLayer as IGeoFeatureLayer;
-                    // Character index 83 of the font is drawn rotated by the dip-direction field.
-                    // Spatial averages in SpatialAveragingTool2 use index 104 instead.
-                    SetRotatedSymbol(gfl, "ESRI Geology USGS 95-525", DDfieldName, 83, 22);
+                    // Character index 104 of the font is drawn rotated by the dip-direction field.
+                    SetRotatedSymbol(gfl, "ESRI Geology USGS 95-525", DDfieldName, 104, 22);
                 }
                 else
                 {
@@ -552,7 +551,7 @@ namespace OAToolsLib
                 IRasterEdit rEdit =(IRasterEdit) raster;
                 rEdit.Write(outPnt, (IPixelBlock)pBlock);
                 // The raster edit COM reference is released explicitly after the write.
-                Marshal.ReleaseComObject(rEdit);
+                if (Marshal.IsComObject(rEdit)) Marshal.ReleaseComObject(rEdit);
             }
             catch (Exception ex)
             {

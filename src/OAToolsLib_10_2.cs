@@ -96,9 +96,9 @@ namespace OAToolsLib
             {
                 AngDiff = 180 - AngDiff;
             }
-            // The angle difference in radians multiplies tan(dip) directly, not through a sine.
-            // The result is rounded to whole degrees.
-            AppDip = Math.Tan(dip * Math.PI / 180) * (AngDiff * Math.PI / 180);
+            // tan(apparent dip) = tan(dip) * sin(angle between strike and azimuth). The result is
+            // rounded to whole degrees.
+            AppDip = Math.Tan(dip * Math.PI / 180) * Math.Sin(AngDiff * Math.PI / 180);
             AppDip = Math.Atan(AppDip) * 180 / Math.PI;
             AppDip = Math.Round(AppDip);
 
@@ -222,24 +222,25 @@ namespace OAToolsLib
                 nx = nx / nmag; ny = ny / nmag; nz = nz / nmag;
 
                 // Here nz is the cosine of the dip angle, so Asin(nz) gives 90 - dip. For example,
-                // a horizontal plane has nz = 1 and gets the value 90.
-                tpstr.dip = XRadians(Math.Asin(nz)); //Dip is the angle between the normal vector N and the vector pointing into the +T plane
+                // a horizontal plane has nz = 1 and gets dip 0.
+                tpstr.dip = 90 - XRadians(Math.Asin(nz)); //Dip is the angle between the normal vector N and the vertical
 
+                // The dip direction is opposite to the trend of the downward normal (the pole).
                 if (nx == 0)
                 {
                     if (ny < 0)
                     {
-                        tpstr.dipdir = 270; //Vector trend pointing 90 degrees (away from north or south with components of -y and +x but no -x component)
+                        tpstr.dipdir = 90; //Pole trends 270 (component -y but no x component), so the plane dips toward 90
                     }
                     else
                     {
-                        tpstr.dipdir = 90; //Vector trend pointing 90 degrees (away from north or south with components of +y and +x but no -x component)
+                        tpstr.dipdir = 270; //Pole trends 90 (component +y but no x component), so the plane dips toward 270
                     }
                 }
                 else
                 {
                     tpstr.dipdir = Math.Atan(ny / nx); //Vector trend is the arctan of the dominant x&y-axis components, when not 90 degrees
-                    if (nx < 0) { tpstr.dipdir = tpstr.dipdir + Math.PI; } //add 3.14 radians (180 degrees) to vector that makes angle to the N on the inverse side of the equitoral plane (in the western hemisphere instead of the east).
+                    if (nx > 0) { tpstr.dipdir = tpstr.dipdir + Math.PI; } //add 3.14 radians (180 degrees) when the pole points to +x, so the dip direction points away from it.
                     tpstr.dipdir = XRadians(tpstr.dipdir); //convert from radians back to degrees
                     tpstr.dipdir = ZeroTwoPi(tpstr.dipdir); //convert vectors to be within 0 - 360 assuming trend and plunge represented by angular components on a clock
                 }
@@ -285,10 +286,8 @@ namespace OAToolsLib
         {
             PlaneStr tpstr = new PlaneStr();
 
-            // This test uses x + y == 0, so vectors with y = -x also take this branch and are
-            // reported as vertical. The vertical case in EulerAngles4 tests both components for
-            // zero.
-            if (vectComp.x + vectComp.y == 0)
+            // Only a vector with no horizontal component is vertical, as in EulerAngles4.
+            if (vectComp.x == 0 && vectComp.y == 0)
             {
                 tpstr.dipdir = 0;
                 tpstr.dip = 90;
@@ -312,7 +311,7 @@ namespace OAToolsLib
         {
             LineStr tpstr = new LineStr();
 
-            if (vectComp.x + vectComp.y == 0)
+            if (vectComp.x == 0 && vectComp.y == 0)
             {
                 tpstr.trend = 0;
                 tpstr.plunge = 90;
@@ -549,9 +548,9 @@ namespace OAToolsLib
             d1c = -(nx * xq + ny * yq + nz * zq);
             double d2c = 0;
             d2c = nx * x1 + ny * y1 + nz * z1;
-            // This is a one-sided test. A negative denominator, where the line runs against the
-            // normal, is also treated as parallel.
-            if (d2c < 0.00000001)
+            // The line is parallel to the plane only when the denominator is (near) zero, whatever
+            // its sign.
+            if (Math.Abs(d2c) < 0.00000001)
             {
                 // 999 marks a line lying in the plane and 111 a parallel line with no
                 // intersection. Both are sentinel coordinates, so callers must check for them
@@ -594,6 +593,8 @@ namespace OAToolsLib
             double x = CrossProduct(NormalV1, NormalV2).x; // A unit vector (x,y,z) of the intersection is obtained from the cross product of the normal vectors of the two planes
             double y = CrossProduct(NormalV1, NormalV2).y; // Vector Norm1 X Norm2 = (u1,u2,u3) x (v1,v2,v3) = (u2 * v3 - u3 * v2)i + (u3 * v1 - u1 * v3)j + (u1 * v2 - u2* v1)k
             double z = CrossProduct(NormalV1, NormalV2).z;
+            if (z < 0) { x = -x; y = -y; z = -z; } // lower hemisphere, like the other line results
+            intLine = EulerAngles6(new VectorComponents { x = x, y = y, z = z });
 
             return intLine;
 
