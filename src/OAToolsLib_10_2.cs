@@ -294,11 +294,8 @@ namespace OAToolsLib
             }
             else
             {
-                // nU1 adds 0, 180 or 360 degrees according to the signs of x and y, which puts
-                // Atan's -90..90 result into the right quadrant.
-                double nU1 = XRadians((2 - Math.Sign(vectComp.y) - Math.Sign(vectComp.x * vectComp.y)) * Math.PI / 2);
-                double nU2 = XRadians(Math.Atan(vectComp.y / vectComp.x));
-                double nU = nU1 + nU2; //nu1 is an integer constant that depends on the sign (+-) of x and y          
+                // Atan2 puts the trend into the right quadrant, also on the axes (x or y zero).
+                double nU = ZeroTwoPi(XRadians(Math.Atan2(vectComp.y, vectComp.x)));
                 tpstr.dipdir = Math.Round(nU);
                 double nU3 = Math.Atan(vectComp.z / Math.Sqrt(vectComp.x * vectComp.x + vectComp.y * vectComp.y));
                 tpstr.dip = Math.Round(XRadians(nU3));
@@ -319,9 +316,7 @@ namespace OAToolsLib
 
             else
             {
-                double nU1 = XRadians((2 - Math.Sign(vectComp.y) - Math.Sign(vectComp.x * vectComp.y)) * Math.PI / 2);
-                double nU2 = XRadians(Math.Atan(vectComp.y / vectComp.x));
-                double nU = nU1 + nU2; //nu1 is an integer constant that depends on the sign (+-) of x and y          
+                double nU = ZeroTwoPi(XRadians(Math.Atan2(vectComp.y, vectComp.x)));
                 tpstr.trend = Math.Round(nU);
                 double nU3 = Math.Atan(vectComp.z / Math.Sqrt(vectComp.x * vectComp.x + vectComp.y * vectComp.y));
                 tpstr.plunge = Math.Round(XRadians(nU3));
