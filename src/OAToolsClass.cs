@@ -675,7 +675,8 @@ namespace OAToolsLib
                     ListLineationsInProj(mxdoc, DBlayerName, dbidfieldname, typeFieldName, DDfieldName, DfieldName, selYes);
                     if (shpYes == 0) { PlotPointsGraphics(mxdoc, 255, 0, 0, 2.0); }
                 }
-                if (shpYes == 1)
+                // Nothing listed (the list refused its input) writes no output either.
+                if (shpYes == 1 && attList.Count > 0)
                 {
 
                     // Column order must match attList rows built in
@@ -689,7 +690,7 @@ namespace OAToolsLib
             else if (plot == "great circles")
             {
                 ListGreatCirclePoints(mxdoc, DBlayerName, dbidfieldname, typeFieldName, DDfieldName, DfieldName, selYes);
-                if (shpYes == 1)
+                if (shpYes == 1 && coordsList.Count > 0)
                 {
                     IFeatureClass newFC = PlotOutput(mxdoc, dbidfieldname, typeFieldName, DDfieldName, DfieldName, shpYes, workspace, outputName, "line");
                     if (newFC != null) PlotGreatCircles(newFC, dbidfieldname, typeFieldName, DDfieldName, DfieldName);
@@ -1646,8 +1647,6 @@ namespace OAToolsLib
                 }
                 ESRI.ArcGIS.Geodatabase.ISelectionSet inFeaturesSelectionSet = CSBasicClass.GetSelSet(flayerFr);
                 IFeatureSelection selectFeatureLayer = flayerTo as IFeatureSelection;
-                // The target selection is cleared first, so the result holds only linked features.
-                selectFeatureLayer.Clear();
 
                 ITable fromLayer = flayerFr.FeatureClass as ITable;
                 IFields fieldsFrom = fromLayer.Fields;
@@ -1681,6 +1680,8 @@ namespace OAToolsLib
                     MessageBox.Show("N field wasn't found in the attribute table of diagram points.");
                     return;
                 }
+                // The target selection is cleared first, so the result holds only linked features.
+                selectFeatureLayer.Clear();
                 ESRI.ArcGIS.Geodatabase.IFeatureCursor featCurArc = CSBasicClass.FeatureCursor(flayerTo.FeatureClass, null, true);
                 featureTo = null;
                 
