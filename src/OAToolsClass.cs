@@ -243,6 +243,10 @@ namespace OAToolsLib
                         mxdoc.UpdateContents();
                     }
                 }
+                else
+                {
+                    MessageBox.Show("Too large area, ore then 1000 x 1000 km, isn't it a mistake in coords?");
+                }
             }
         }
         /// <summary>
@@ -1299,6 +1303,8 @@ namespace OAToolsLib
         /// </summary>
         private static bool FrequencyArray(bool weighted, IMap map, int wayOfAz, List<double[]> azList, string geometry)
         {
+            // A null list (wrong geometry, already reported) builds no diagram.
+            if (azList == null) return false;
             try
             {
                 Array.Clear(v, 0, 18);

@@ -716,16 +716,18 @@ namespace OAToolsLib
         // EigenVector finds the vectors of the eigenvalues. 
         public VectorComponents EigenVector(Matrix mat, double Lam)
         {
-            double A = mat.m11 - Lam;
-            double B = ((mat.m22 - Lam) * A - Math.Pow(mat.m12, 2));
-            double C = (A * mat.m23 - mat.m13 * mat.m12);
-
-            VectorComponents result = new VectorComponents();
-            // The eigenvector is built from cofactors of (mat - Lam*I), so its length is
-            // arbitrary. Callers pass it through UnitVector before turning it into angles.
-            result.x = mat.m12 * C - mat.m13 * B;
-            result.y = -C * A;
-            result.z = A * B;
+            // Each row of (mat - Lam*I) is normal to the eigenvector, so the cross product of two
+            // rows gives it, of arbitrary length. Callers pass it through UnitVector before turning
+            // it into angles. The longest of the three products is taken, as the first two rows
+            // are parallel when all poles are normal to a horizontal axis.
+            VectorComponents r1 = new VectorComponents { x = mat.m11 - Lam, y = mat.m12, z = mat.m13 };
+            VectorComponents r2 = new VectorComponents { x = mat.m12, y = mat.m22 - Lam, z = mat.m23 };
+            VectorComponents r3 = new VectorComponents { x = mat.m13, y = mat.m23, z = mat.m33 - Lam };
+            VectorComponents result = CrossProduct(r1, r2);
+            foreach (VectorComponents cp in new[] { CrossProduct(r1, r3), CrossProduct(r2, r3) })
+            {
+                if (DotProduct(cp, cp) > DotProduct(result, result)) result = cp;
+            }
 
             // The sign is flipped to point into +z, so that +v and -v give the same trend and
             // plunge.
