@@ -327,9 +327,10 @@ namespace OAToolsLib
                     return;
                 }
 
-                // Keeps the moved start X before the steep swap below can exchange fPX and fPY.
-                // Intersection distances are measured from this value.
+                // Keeps the moved start before the steep swap below can exchange fPX and fPY.
+                // Intersection distances are measured from it.
                 outfPX = fPX; //from point raster x
+                double outfPY = fPY;
                 double outtPX = Seg.ToPoint.X; //to point raster x
                 double outtPY = Seg.ToPoint.Y; //to point raster y
 
@@ -410,10 +411,8 @@ namespace OAToolsLib
 
                     }
 
-                    // kk only counts cells that gave a height, so cells with value 0 add no
-                    // distance to the profile.
-                    if (Convert.ToDouble(heightObj) != 0)
-                        kk = kk + 1;
+                    // kk counts every cell passed, so cells with value 0 still add their distance.
+                    kk = kk + 1;
                     X = X + stepY;
 
                     if (error < 0)
@@ -447,9 +446,9 @@ namespace OAToolsLib
                             if (Math.Round(pPoint.X, 3) != Math.Round(Seg.ToPoint.X, 3) || Math.Round(pPoint.Y, 3) != Math.Round(Seg.ToPoint.Y, 3))
                             {
                                 disX = Math.Abs(pPoint.X - outfPX);
-                                // Converts the X offset from the moved start point into a distance
-                                // along the line, the same way profile cells are placed.
-                                disLine = disX / Math.Sin(bearing * 3.1415 / 180);
+                                // Distance along the line from the moved start point; an X offset
+                                // alone gives 0 on a north-south segment.
+                                disLine = OAFunctions.Pythagoras(disX, pPoint.Y - outfPY);
 
                                 Point p = new PointClass();
                                 p.X = hStep + disLine;
@@ -868,13 +867,6 @@ namespace OAToolsLib
                 IFeatureWorkspace pFWS = CSBasicClass.FeatureWorkspace(SHPWorkspaceFactory, CSBasicClass.GetPathForALayer(flayerCS));
 
 
-                IFeatureClass outIntPointsFC = CSBasicClass.CreatePointShapefile(pFWS, outLineLayerName + "_CS_points", mxdoc.FocusMap.SpatialReference);
-                if (outIntPointsFC == null)
-                {
-                    MessageBox.Show("Newshp was not created.");
-                    return;
-                }
-
                 // FindField gives the column in the source class. The same name is looked up again
                 // in the output class after AddField, because the two indexes differ.
                 IField tmpField = flayerIntMap.FeatureClass.Fields.get_Field(flayerIntMap.FeatureClass.Fields.FindField(intIdField));
@@ -882,6 +874,13 @@ namespace OAToolsLib
                 if (tmpField == null)
                 {
                     MessageBox.Show("Intersections ID field was not found in the table.");
+                    return;
+                }
+
+                IFeatureClass outIntPointsFC = CSBasicClass.CreatePointShapefile(pFWS, outLineLayerName + "_CS_points", mxdoc.FocusMap.SpatialReference);
+                if (outIntPointsFC == null)
+                {
+                    MessageBox.Show("Newshp was not created.");
                     return;
                 }
 
