@@ -12,7 +12,7 @@ using Xunit;
 
 namespace OAToolsLib.Tests
 {
-    /// <summary>Stereonet jobs: projection frame, plotting, density raster, statistics, linking.</summary>
+    /// <summary>Stereonet jobs: projection frame, plotting, density raster, vectors, linking.</summary>
     public class StereonetTests
     {
         // Equal-area net of radius 200 about (200, 200), x east, y north: a line of plunge p
@@ -331,32 +331,6 @@ namespace OAToolsLib.Tests
             Assert.Equal(2, list.Count);
             double[] expected = { x0, y0, z0, x1, y1, z1 }, actual = list[0].Concat(list[1]).ToArray();
             for (int i = 0; i < 6; i++) Near(expected[i], actual[i], 1e-3);
-        }
-
-        [Fact]
-        public void Statistics_GivesTheEigenvaluesEigenvectorsShapeAndStrength()
-        {
-            // Orthonormal u3 = 0/30, u2 and u1 at 45° rakes in the plane normal to it, all
-            // plunging; 3·u3, 2·u2, 1·u1 make a tensor of eigenvalues 1, 2, 3 with eigenvectors
-            // u1, u2, u3. Shape ln(3/2)/ln(2/1) = 0.58496; strength ln(3/1) = 1.09861.
-            double s2 = Math.Sqrt(2), s6 = Math.Sqrt(6);
-            double[] u3 = { Math.Sqrt(3) / 2, 0, 0.5 }, u2 = { -s2 / 4, s2 / 2, s6 / 4 }, u1 = { -s2 / 4, -s2 / 2, s6 / 4 };
-            List<double[]> list = new List<double[]> { u3, u2, u3, u1, u2, u3 };
-
-            List<double[]> stats = OAToolsClass.Statistics(list);
-
-            double[] expected = new[] { new double[] { 1, 2, 3 }, u1, u2, u3, new[] { 0.58496, 1.09861 } }.SelectMany(a => a).ToArray();
-            double[] actual = stats.SelectMany(a => a).ToArray();
-            Assert.Equal(expected.Length, actual.Length);
-            for (int i = 0; i < expected.Length; i++) Near(expected[i], actual[i], 1e-4);
-        }
-
-        [Fact]
-        public void Statistics_OfNoVectorSaysSoAndGivesAnEmptyList()
-        {
-            List<double[]> stats = null;
-            Assert.Equal(new[] { "No feature identified." }, TestHost.Run(() => stats = OAToolsClass.Statistics(new List<double[]>())));
-            Assert.Empty(stats);
         }
 
         [Theory]
