@@ -86,8 +86,7 @@ namespace ESRI.ArcGIS.DataSourcesOleDB
             for (int c = 0; c < header.Length; c++)
             {
                 bool numeric = cells.All(r => double.TryParse(r[c], NumberStyles.Float, CultureInfo.InvariantCulture, out number));
-                FieldClass field = new FieldClass { Name_2 = header[c].Trim(), Type_2 = numeric ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeString };
-                fields.AddField(field);
+                fields.AddField(FieldClass.Make(header[c].Trim(), numeric ? esriFieldType.esriFieldTypeDouble : esriFieldType.esriFieldTypeString));
             }
             foreach (string[] r in cells)
                 rows.Add(r.Select((v, c) => fields.get_Field(c).Type == esriFieldType.esriFieldTypeDouble ? (object)double.Parse(v, CultureInfo.InvariantCulture) : v).ToArray());
@@ -232,8 +231,8 @@ namespace ESRI.ArcGIS.GeoDatabaseUI
             IFeatureWorkspace ws = (IFeatureWorkspace)new DataSourcesFile.ShapefileWorkspaceFactoryClass().OpenFromFile(output.WorkspaceName.PathName, hWnd);
 
             FieldsClass fields = new FieldsClass();
-            fields.AddField(new FieldClass { Name_2 = "FID", Type_2 = esriFieldType.esriFieldTypeOID });
-            fields.AddField(new FieldClass { Name_2 = "Shape", Type_2 = esriFieldType.esriFieldTypeGeometry, GeometryDef_2 = geometryDef });
+            fields.AddField(FieldClass.Make("FID", esriFieldType.esriFieldTypeOID));
+            fields.AddField(FieldClass.Make("Shape", esriFieldType.esriFieldTypeGeometry, geometryDef));
             List<int> copied = new List<int>();
             for (int i = 0; i < input.Fields.FieldCount; i++)
             {
