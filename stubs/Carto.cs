@@ -1,5 +1,5 @@
 // Stand-in for the host's object model (document, maps, layers, renderers): in memory,
-// nothing is drawn, see shared/standin.md.
+// nothing is drawn, see the README's stubs/ section.
 using System;
 using System.Collections.Generic;
 using System.Linq;

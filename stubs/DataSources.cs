@@ -1,5 +1,5 @@
 // Stand-in for the host's object model (shapefile, text file and raster workspaces, export):
-// folders hold in-memory datasets, see shared/standin.md.
+// folders hold in-memory datasets, see the README's stubs/ section.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

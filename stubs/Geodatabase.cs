@@ -1,5 +1,5 @@
 // Stand-in for the host's object model (geodatabase): in-memory fields, feature classes,
-// features, selections and name objects, see shared/standin.md.
+// features, selections and name objects, see the README's stubs/ section.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,5 @@
-// Stand-in for the host's object model (geometry): plain in-memory shapes, see shared/standin.md.
+// Stand-in for the host's object model (geometry): plain in-memory shapes,
+// see the README's stubs/ section.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
 // Stand-in for the host's object model (system, application, editor, display, fonts):
-// symbols and colours are property bags, nothing is drawn, see shared/standin.md.
+// symbols and colours are property bags, nothing is drawn, see the README's stubs/ section.
 using ESRI.ArcGIS.Editor;
 using ESRI.ArcGIS.esriSystem;
 

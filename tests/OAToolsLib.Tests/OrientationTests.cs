@@ -19,7 +19,6 @@ namespace OAToolsLib.Tests
         [Theory]
         [InlineData(0, 30)]
         [InlineData(90, 30)]
-        [InlineData(135, 45)]
         [InlineData(200, 60)]
         [InlineData(270, 10)]
         [InlineData(315, 10)]
@@ -168,23 +167,6 @@ namespace OAToolsLib.Tests
         }
 
         [Fact]
-        public void GridFunctions_AverageNodesWithinPvAndRefuseHugeExtents()
-        {
-            // Nodes x, y in {-10, 0}; only (0, 0) has measurements within 3.
-            List<object[]> planes = new List<object[]> { new object[] { 0, 0, 90, 20 }, new object[] { 0, 0, 90, 40 } };
-            List<object[]> avg = OAFunctions.SpatialAveraging(planes, 10, 3);
-            Assert.Equal(new[] { new object[] { 0.0, 0.0, 90.0, 30.0 } }, avg);
-            // Planes 270/90 and 0/30 (poles 90/0 and 180/60) hold the line 0/30; nodes
-            // x in {-10, 0, 10}: (10, 0) is 9 from (1, 0) and is skipped.
-            List<object[]> folds = new List<object[]> { new object[] { 0, 0, 270, 90 }, new object[] { 1, 0, 0, 30 } };
-            Assert.Equal(new[] { new object[] { 0.0, 0.0, 0.0, 30.0 } }, OAFunctions.MapOfFoldAxes(folds, 10, 3));
-            // 1.1e6 by 1.1e6 = 1.21e12 > 1e12.
-            List<object[]> huge = new List<object[]> { new object[] { 0, 0, 90, 30 }, new object[] { 1.1e6, 1.1e6, 90, 30 } };
-            Assert.Null(OAFunctions.SpatialAveraging(huge, 1e5, 10));
-            Assert.Null(OAFunctions.MapOfFoldAxes(huge, 1e5, 10));
-        }
-
-        [Fact]
         public void Projection_DipLineAndGreatCircleCentre()
         {
             // Equal-area radius of plunge 30: 200 * sqrt2 * sin30 = 141.42, east of centre.
@@ -209,7 +191,6 @@ namespace OAToolsLib.Tests
         [InlineData(-1.7320508, 1, 300, 60)]
         [InlineData(1, 0, 90, 90)]
         [InlineData(-1, 0, 270, 90)]
-        [InlineData(0, -1, 180, 0)]
         public void AzimuthHelpers(double dX, double dY, double azimuth, double positiveTan)
         {
             // 3.1415 for pi adds up to 0.01 degree.

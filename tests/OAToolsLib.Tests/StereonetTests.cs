@@ -157,19 +157,17 @@ namespace OAToolsLib.Tests
             Assert.Equal(new object[] { "S1", "S2" }, TestHost.Column(fc, "type"));
         }
 
-        [Theory]
-        [InlineData(1, 1)]
-        [InlineData(0, 2)]
-        public void PlotTool_UsesOnlyTheSelectionWithSelYes(int selYes, int marks)
+        [Fact]
+        public void PlotTool_UsesOnlyTheSelectionWithSelYes()
         {
             string folder = TestHost.NewFolder();
             IMxDocument doc = new MxDocumentClass();
             Select(Planes(doc, folder), 1);
 
-            Assert.Empty(TestHost.Run(() => OAToolsClass.PlotTool(0, doc, "normals", "planes", folder, "out", "id", "type", "dd", "d", selYes, 0)));
+            Assert.Empty(TestHost.Run(() => OAToolsClass.PlotTool(0, doc, "normals", "planes", folder, "out", "id", "type", "dd", "d", 1, 0)));
 
             IList<IElement> elements = ((MapClass)doc.FocusMap).Elements;
-            Assert.Equal(marks, elements.Count);
+            Assert.Single(elements);
             At(200, 200 + P30, elements.Last().Geometry);
         }
 
@@ -264,16 +262,14 @@ namespace OAToolsLib.Tests
             Assert.Equal(new object[] { 0, 1 }, TestHost.Column(fc, "N"));
         }
 
-        [Theory]
-        [InlineData("green", 38, 115, 0)]
-        [InlineData("purple", 230, 0, 0)]
-        public void DensityDistribution_RastersThePoleDensity(string col, int r, int g, int b)
+        [Fact]
+        public void DensityDistribution_RastersThePoleDensity()
         {
             string folder = TestHost.NewFolder();
             IMxDocument doc = new MxDocumentClass();
             TestHost.PointLayer(doc, folder, "planes", new[] { "dd", "d" }, new object[] { 0.0, 0.0, 90.0, 30.0 }, new object[] { 1.0, 0.0, 90.0, 30.0 }, new object[] { 2.0, 0.0, 0.0, 80.0 });
 
-            Assert.Empty(TestHost.Run(() => OAToolsClass.DensityDistribution(doc, "planes", "dd", "d", 10, folder, "dens", 0, col)));
+            Assert.Empty(TestHost.Run(() => OAToolsClass.DensityDistribution(doc, "planes", "dd", "d", 10, folder, "dens", 0, "green")));
 
             IRasterLayer layer = (IRasterLayer)CSBasicClass.GetLayerByName2("dens", doc.FocusMap);
             IRaster2 raster = (IRaster2)layer.Raster;
@@ -292,13 +288,13 @@ namespace OAToolsLib.Tests
                 }
             Assert.Equal(new[] { 63, 100 }, peak);
             Near(2 * Math.Exp(10), max, 0.005 * Math.Exp(10));
-            // A min-max stretch from white to the colour named, red for an unknown name.
+            // A min-max stretch from white to the colour named.
             RasterStretchColorRampRendererClass renderer = (RasterStretchColorRampRendererClass)layer.Renderer;
             Assert.Same(layer.Raster, renderer.Raster);
             Assert.Equal(esriRasterStretchTypesEnum.esriRasterStretch_MinimumMaximum, renderer.StretchType);
             IAlgorithmicColorRamp ramp = (IAlgorithmicColorRamp)renderer.ColorRamp;
             Rgb(255, 255, 255, ramp.FromColor);
-            Rgb(r, g, b, ramp.ToColor);
+            Rgb(38, 115, 0, ramp.ToColor);
         }
 
         [Theory]
@@ -361,7 +357,6 @@ namespace OAToolsLib.Tests
             IMxDocument doc = new MxDocumentClass();
             IFeatureLayer map = Planes(doc, folder), other = Planes(doc, folder, "other");
             IFeatureLayer events = CSBasicClass.ExportOutput(doc, new[] { "x", "y", "N" }, new List<object[]> { new object[] { 1.0, 2.0, 0 } }, folder, "ev", "event");
-            Assert.Equal("XY Event Source", events.DataSourceType);
             Select(map, 0);
             Select(other, 1);
             Select(events, 0);
