@@ -1776,7 +1776,7 @@ namespace OAToolsLib
             }
             catch (Exception err)
             {
-                return newfl;
+                throw new Exception(err.Message + "\r\nError in CSBasic class.CheckExportAdd.");
             }
         }
         /// <summary>

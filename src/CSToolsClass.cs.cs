@@ -640,16 +640,19 @@ namespace OAToolsLib
             }
 
             // Smoothing is run in two passes. After the first pass only its first three points are
-            // kept in bezierPoints, and the rest are smoothed again. RemoveRange(3, ...) throws
-            // when fewer than three points come back.
+            // kept in bezierPoints, and the rest are smoothed again. A short line that gives fewer
+            // than three points keeps the first pass alone.
             CSFunctions.CreateBezierPoints6(CSFunctions.profilePoints, 6);
             List<double[]> ppp = new List<double[]>();
             foreach (double[] pnt in CSFunctions.bezierPoints)
                 ppp.Add(pnt);
 
-            CSFunctions.bezierPoints.RemoveRange(3, CSFunctions.bezierPoints.Count - 3);
-            ppp.RemoveRange(0, 3);
-            CSFunctions.CreateBezierPoints6(ppp, 6);
+            if (CSFunctions.bezierPoints.Count >= 3)
+            {
+                CSFunctions.bezierPoints.RemoveRange(3, CSFunctions.bezierPoints.Count - 3);
+                ppp.RemoveRange(0, 3);
+                CSFunctions.CreateBezierPoints6(ppp, 6);
+            }
 
 
             if (CSFunctions.txtYes)
@@ -869,7 +872,8 @@ namespace OAToolsLib
 
                 // FindField gives the column in the source class. The same name is looked up again
                 // in the output class after AddField, because the two indexes differ.
-                IField tmpField = flayerIntMap.FeatureClass.Fields.get_Field(flayerIntMap.FeatureClass.Fields.FindField(intIdField));
+                int idFieldIndex = flayerIntMap.FeatureClass.Fields.FindField(intIdField);
+                IField tmpField = idFieldIndex < 0 ? null : flayerIntMap.FeatureClass.Fields.get_Field(idFieldIndex);
 
                 if (tmpField == null)
                 {

@@ -92,7 +92,7 @@ namespace OAToolsLib
             {
                 AngDiff = 360 - AngDiff;
             }
-            else if (AngDiff > 90)
+            if (AngDiff > 90)
             {
                 AngDiff = 180 - AngDiff;
             }
@@ -689,10 +689,10 @@ namespace OAToolsLib
 
             double phi = 0;
             // When i rounds to 1 at ten places, phi stays 0 and Math.Acos is skipped. Values just
-            // above 1 would otherwise make Acos return NaN.
+            // above 1, or just below -1 (two equal eigenvalues), would otherwise make Acos return NaN.
             if (Math.Round(i, 10) != 1)
             {
-                phi = Math.Acos(i);
+                phi = Math.Acos(Math.Max(-1, i));
             }
 
             double k = 2 * Math.Sqrt(Math.Abs(g));
@@ -789,9 +789,7 @@ namespace OAToolsLib
                 // the modulo, and dY < 0 adds 180. Equal points return -1.
                 if (dY != 0)
                 {
-                    // 3.1415 is used in place of Math.PI, which makes the result about 0.003% too
-                    // large.
-                    Azimuth = Math.Atan(dX / dY) * 180 / 3.1415;
+                    Azimuth = Math.Atan(dX / dY) * 180 / Math.PI;
 
                     if (dY > 0)
                     {
@@ -844,13 +842,13 @@ namespace OAToolsLib
 
                 if (quadrant == 1 || quadrant == 3)
                 {
-                    Azimuth = Math.Round(Math.Atan(dX / dY) * 180 / 3.1415, 3);
+                    Azimuth = Math.Round(Math.Atan(dX / dY) * 180 / Math.PI, 3);
                     Azimuth = Azimuth + ((quadrant - 1) * 90);
 
                 }
                 else if (quadrant == 2 || quadrant == 4)
                 {
-                    Azimuth = Math.Round(Math.Atan(dY / dX) * 180 / 3.1415, 3);
+                    Azimuth = Math.Round(Math.Atan(dY / dX) * 180 / Math.PI, 3);
                     Azimuth = Azimuth + ((quadrant - 1) * 90);
                 }
             }

@@ -120,6 +120,12 @@ namespace OAToolsLib.Tests
             if (!txt)
             {
                 Assert.Empty(txtFiles);
+                // A line within the 0 cell samples no height: the job still ends, with an empty profile.
+                IFeature line = TestHost.Features(s.Lines.FeatureClass)[0];
+                line.Shape = TestHost.Polyline(22, 55, 28, 55);
+                line.Store();
+                Assert.Empty(TestHost.Run(() => CSToolsClass.NCreateProfile(s.Doc, "section", "dem", 2, "short")));
+                Assert.Equal(0, ((ISegmentCollection)TestHost.Features(TestHost.FeatureClassOf(s.Doc, "short_CS_line")).Single().Shape).SegmentCount);
                 return;
             }
             Assert.Equal(new[] { "xs_bezierPoints.txt", "xs_mapPoints.txt", "xs_profilePoints.txt" }, txtFiles);

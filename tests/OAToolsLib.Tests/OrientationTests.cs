@@ -145,6 +145,8 @@ namespace OAToolsLib.Tests
             // (0.866, 0, 0.5): the fold axis.
             LineStr axis = f.FoldAxis(new List<double[]> { new double[] { 0, 1, 0 }, new[] { -0.5, 0, 0.866 }, new[] { -0.3536, 0.7071, 0.6124 } });
             Assert.Equal(new double[] { 0, 30 }, new[] { axis.trend, axis.plunge });
+            // Two perpendicular horizontal poles: two equal eigenvalues, the axis is vertical.
+            Assert.Equal(90, f.FoldAxis(new List<double[]> { new double[] { 1, 0, 0 }, new double[] { 0, 1, 0 } }).plunge);
         }
 
         [Fact]
@@ -193,7 +195,7 @@ namespace OAToolsLib.Tests
         [InlineData(-1, 0, 270, 90)]
         public void AzimuthHelpers(double dX, double dY, double azimuth, double positiveTan)
         {
-            // 3.1415 for pi adds up to 0.01 degree.
+            // GetPositiveTan's 3.1415 for pi adds up to 0.01 degree.
             Near(azimuth, OAFunctions.GetAzimuthFrom2Points(dX, dY));
             Near(azimuth, OAFunctions.GetAzimuthFrom2PointsOld(dX, dY));
             Near(positiveTan, OAFunctions.GetPositiveTan(dX, dY));
